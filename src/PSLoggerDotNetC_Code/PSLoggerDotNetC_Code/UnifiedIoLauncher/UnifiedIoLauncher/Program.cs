@@ -32,7 +32,7 @@ namespace UnifiedIoLauncher
             {
                 DebugLog.LogWithProductInfo(
                     Assembly.GetEntryAssembly().GetName().Name, Assembly.GetExecutingAssembly().GetName().Name,
-                    System.Windows.Forms.Application.ProductVersion.ToString(), true);
+                    System.Windows.Forms.Application.ProductVersion, true);
             }
         }
 
@@ -56,7 +56,7 @@ namespace UnifiedIoLauncher
             {
                 DebugLog.LogWithProductInfo(
                     Assembly.GetEntryAssembly().GetName().Name, Assembly.GetExecutingAssembly().GetName().Name,
-                    System.Windows.Forms.Application.ProductVersion.ToString(), false);
+                    System.Windows.Forms.Application.ProductVersion, false);
             }
             Environment.Exit(1);
         }
