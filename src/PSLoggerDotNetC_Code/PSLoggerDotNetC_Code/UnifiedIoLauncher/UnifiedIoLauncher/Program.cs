@@ -13,13 +13,13 @@ namespace UnifiedIoLauncher
 {
     class Program
     {
-        private static readonly TimeSpan Timeout;
+        private static readonly TimeSpan IdleTimeout;
         private static readonly Timer IdleTimer;
 
         static Program()
         {
-            Timeout = GetTimeout();
-            IdleTimer = new Timer(ShutdownAfterIdle, null, Timeout, TimeSpan.FromMilliseconds(-1));
+            IdleTimeout = GetTimeout();
+            IdleTimer = new Timer(ShutdownAfterIdle, null, IdleTimeout, Timeout.InfiniteTimeSpan);
 
             // Initialize DebugLog
             DebugLog.Init(
@@ -63,7 +63,7 @@ namespace UnifiedIoLauncher
 
         internal static void ResetIdleTimer()
         {
-            IdleTimer.Change(Timeout, TimeSpan.FromMilliseconds(-1));
+            IdleTimer.Change(IdleTimeout, Timeout.InfiniteTimeSpan);
         }
 
         static void Main(string[] args)
