@@ -80,8 +80,8 @@ namespace UnifiedIoLauncher
 
                 if (DebugLog.IsDebug)
                 {
-                    DebugLog.LogDebugMessage("Ledm Request: GET");
-                    DebugLog.LogDebugMessage("Ledm Request: text/xml");
+                    DebugLog.LogDebugMessage("Ledm Request: " + Method);
+                    DebugLog.LogDebugMessage("Ledm Request: " + ContentType);
                     DebugLog.LogDebugMessage("Ledm Request: " + string.Format("{0}{1}", ps.ledmFilePath.Substring(0, 1) == "/" ? string.Empty : "/", ps.ledmFilePath));
                 }
 
