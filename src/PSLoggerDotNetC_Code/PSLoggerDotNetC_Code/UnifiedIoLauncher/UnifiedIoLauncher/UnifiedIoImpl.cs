@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.ExceptionServices;
-using System.Threading;
 
 using HPUnifiedIODotNET;
 
@@ -110,7 +109,7 @@ namespace UnifiedIoLauncher
             {
                 ps.ledmFilePath = ledmFilePath;
                 ProcessThreadOps.ThreadEndReason tEndReason = ProcessThreadOps.ThreadEndReason.NoResponse;
-                ProcessThreadOps.ExeAWholeThread(new ParameterizedThreadStart(GetLedmDataBasic), ps, ref tEndReason, ledmWebRequestTimeoutSecs);
+                ProcessThreadOps.ExeAWholeThread(GetLedmDataBasic, ps, ref tEndReason, ledmWebRequestTimeoutSecs);
 
                 if (ProcessThreadOps.ThreadEndReason.Timeout == tEndReason)
                 {
